@@ -12,9 +12,6 @@ using Plugin.Permissions;
 
 using Kulturjakten_Projekt.Models;
 using Kulturjakten_Projekt.Utils;
-using Kulturjakten_Projekt.Models.Game;
-using Kulturjakten_Projekt.Views;
-using Kulturjakten_Projekt.Controllers;
 
 namespace Kulturjakten_Projekt
 {

@@ -1,4 +1,3 @@
-using Kulturjakten_Projekt.CustomControls;
 using Kulturjakten_Projekt.Models;
 using System;
 using System.Collections.Generic;

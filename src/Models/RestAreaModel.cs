@@ -1,0 +1,6 @@
+namespace Kulturjakten_Projekt.Models
+{
+    public class RestAreaModel
+    {
+    }
+}
