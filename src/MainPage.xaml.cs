@@ -46,6 +46,7 @@ namespace Kulturjakten_Projekt
 
                 //Wait for dialog to return answer
                 do {
+                    await Task.Delay(100);
                 } while (!responseAction);
 
                 //If data is not up to date, download data
