@@ -13,7 +13,7 @@ using Xamarin.Forms.Internals;
 using Kulturjakten_Projekt;
 using Kulturjakten_Projekt.CustomRenderer;
 
-namespace Phone
+namespace PhoneStandIn
 {
     public static class Phone
     {

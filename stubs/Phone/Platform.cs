@@ -16,7 +16,7 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
-namespace Phone
+namespace PhoneStandIn
 {
     public class Platform : IPlatformServices
     {
