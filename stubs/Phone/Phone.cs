@@ -1,6 +1,6 @@
 // Stand-in for the phone itself, and the app's start: loads the App as a platform head does, then
 // reads commands from standard input (taps, switch, alert answers, GPS position, map pin, back
-// button, waiting) and prints the screen as text after each. It holds no app logic.
+// button, waiting) and prints the screen as text after each, and again whenever it changes. It holds no app logic.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
