@@ -42,6 +42,12 @@ namespace Kulturjakten_Projekt.Tests
             Database.ClearPoints().Wait();
         }
 
+        static void ForgetUpdateNumber()
+        {
+            Application.Current.Properties.Remove("DataUpdateNumber");
+            Application.Current.SavePropertiesAsync().Wait();
+        }
+
         static void Until(Func<bool> condition)
         {
             DateTime end = DateTime.Now.AddSeconds(20);
@@ -100,8 +106,7 @@ namespace Kulturjakten_Projekt.Tests
         {
             Ready();
             Visit("Masugnen");
-            Application.Current.Properties.Remove("DataUpdateNumber");
-            Application.Current.SavePropertiesAsync().Wait();
+            ForgetUpdateNumber();
             Restart();
             Until(() => Phone.Alert?.Title == "Ny Data Att Hämta");
 
@@ -124,8 +129,7 @@ namespace Kulturjakten_Projekt.Tests
             PlaceModel place = Place("Rådhuset");
             place.Description = "Ändrad";
             Database.SavePlaceAsync(place).Wait();
-            Application.Current.Properties.Remove("DataUpdateNumber");
-            Application.Current.SavePropertiesAsync().Wait();
+            ForgetUpdateNumber();
 
             Restart();
             Until(() => Phone.Alert != null);

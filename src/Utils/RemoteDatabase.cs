@@ -17,11 +17,8 @@ namespace Kulturjakten_Projekt.Utils
 
         static readonly HttpClient client = new HttpClient();
 
-        public static int GetUpdateNumber()
-        {
-            string json = Task.Run(() => client.GetStringAsync(new Uri(new Uri(ServerAddress), "info"))).Result;
-            return JObject.Parse(json).Value<int>("updateNumber");
-        }
+        public static int GetUpdateNumber() =>
+            Task.Run(() => GetAsync<JObject>("info", CancellationToken.None)).Result.Value<int>("updateNumber");
 
         public static Task<List<AreaModel>> GetAreasAsync(CancellationToken cancellationToken) =>
             GetAsync<List<AreaModel>>("areas", cancellationToken);
@@ -29,18 +26,17 @@ namespace Kulturjakten_Projekt.Utils
         public static Task<List<PlaceModel>> GetPlacesAsync(CancellationToken cancellationToken) =>
             GetAsync<List<PlaceModel>>("places", cancellationToken);
 
-        public static async Task<byte[]> GetImageAsync(string url, CancellationToken cancellationToken)
-        {
-            var response = await client.GetAsync(new Uri(new Uri(ServerAddress), url), cancellationToken);
-            response.EnsureSuccessStatusCode();
-            return await response.Content.ReadAsByteArrayAsync();
-        }
+        public static async Task<byte[]> GetImageAsync(string url, CancellationToken cancellationToken) =>
+            await (await GetContentAsync(url, cancellationToken)).ReadAsByteArrayAsync();
 
-        static async Task<T> GetAsync<T>(string path, CancellationToken cancellationToken)
+        static async Task<T> GetAsync<T>(string path, CancellationToken cancellationToken) =>
+            JsonConvert.DeserializeObject<T>(await (await GetContentAsync(path, cancellationToken)).ReadAsStringAsync());
+
+        static async Task<HttpContent> GetContentAsync(string path, CancellationToken cancellationToken)
         {
             var response = await client.GetAsync(new Uri(new Uri(ServerAddress), path), cancellationToken);
             response.EnsureSuccessStatusCode();
-            return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
+            return response.Content;
         }
     }
 }
