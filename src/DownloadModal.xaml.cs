@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -38,7 +39,7 @@ namespace Kulturjakten_Projekt
 			{
 				await DataManager.DownloadAndRepopulate(progressIndicator, cts.Token);
 			}
-			catch (OperationCanceledException)
+			catch (Exception e) when (e is OperationCanceledException || e is HttpRequestException)
 			{
 				DoneDownloading();
 				return;
@@ -91,9 +92,11 @@ namespace Kulturjakten_Projekt
 			progressBar.Progress = e.percentageComplete;
 		}
 
+		// Closes the modal once, when the cancel button and the download both end it
 		void DoneDownloading()
 		{
-			Navigation.PopModalAsync(true);
+			if (Navigation.ModalStack.LastOrDefault() == this)
+				Navigation.PopModalAsync(true);
 		}
 
 		void cancelButton_Clicked(object sender, EventArgs e)

@@ -71,14 +71,12 @@ namespace Kulturjakten_Projekt
             await Navigation.PopModalAsync();
         }
 
-        async void InfoButton_Clicked(object sender, EventArgs e)
+        void InfoButton_Clicked(object sender, EventArgs e)
         {
            
-            if (!string.IsNullOrEmpty(infoUrl))
+            if (Uri.TryCreate(infoUrl, UriKind.Absolute, out Uri uri))
             {
-                await Task.Run(()=>{
-                    Device.OpenUri(new Uri(infoUrl));
-                });
+                Device.OpenUri(uri);
             }
         }
     }

@@ -47,7 +47,7 @@ namespace Kulturjakten_Projekt
             scrollView.Content = stackPlaces;
             
 
-            double visitProcent = (double)visitedAmoount / (double)placeInAreaAmoount;
+            double visitProcent = placeInAreaAmoount == 0 ? 0 : (double)visitedAmoount / (double)placeInAreaAmoount;
             areaName.Text=area.AreaName;
             visitAmoount.Text = visitedAmoount + "/" + placeInAreaAmoount;
             visitInText.Text = "Platser i " + area.AreaName;

@@ -62,7 +62,7 @@ namespace Kulturjakten_Projekt
                     ProgressBar areaListItemProgressBar = new ProgressBar
                     {
                         ProgressColor = Color.Green,
-                        Progress = (double) placesVisited / places.Count,
+                        Progress = places.Count == 0 ? 0 : (double) placesVisited / places.Count,
                         WidthRequest = 250
                     };
                     Button areaListItemButton = new Button
@@ -75,7 +75,7 @@ namespace Kulturjakten_Projekt
 
                     areaListItemButton.Clicked += (e, s) => { Detail_Button_Clicked(area); };
 
-                    var progress = (float) placesVisited / places.Count;
+                    var progress = places.Count == 0 ? 0 : (float) placesVisited / places.Count;
 
                     if (progress < 0.29f)
                         areaListItemProgressBar.ProgressColor = Color.Green;

@@ -69,6 +69,9 @@ namespace Kulturjakten_Projekt.Tests
             new[] { (element as Label)?.Text }.Where(t => t != null)
                 .Concat(((IElementController)element).LogicalChildren.SelectMany(Texts));
 
+        static IEnumerable<Element> Elements(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Elements));
+
         static PlaceModel Place(string name) => Database.GetAllPlacesAsync().Result.Single(p => p.PlaceName == name);
 
         static void Visit(string name)
@@ -123,7 +126,7 @@ namespace Kulturjakten_Projekt.Tests
         }
 
         [Fact]
-        public void AnswerNoAndCancelLeaveTheDataAlone()
+        public void AnswerNoCancelAndAFailedDownloadLeaveTheDataAlone()
         {
             Ready();
             PlaceModel place = Place("Rådhuset");
@@ -145,6 +148,24 @@ namespace Kulturjakten_Projekt.Tests
             Until(() => Phone.TopPage is MainPage);
             Platform.RunUntilQuiet();
 
+            Assert.Equal("Ändrad", Place("Rådhuset").Description);
+            Assert.False(Application.Current.Properties.ContainsKey("DataUpdateNumber"));
+
+            Restart();
+            Until(() => Phone.Alert != null);
+            string server = RemoteDatabase.ServerAddress;
+            RemoteDatabase.ServerAddress = "http://localhost:1/"; // no server there
+            try
+            {
+                Phone.Answer("Ja");
+                Until(() => Phone.TopPage is DownloadModal);
+                Until(() => Phone.TopPage is MainPage);
+                Platform.RunUntilQuiet();
+            }
+            finally
+            {
+                RemoteDatabase.ServerAddress = server;
+            }
             Assert.Equal("Ändrad", Place("Rådhuset").Description);
             Assert.False(Application.Current.Properties.ContainsKey("DataUpdateNumber"));
         }
@@ -185,6 +206,10 @@ namespace Kulturjakten_Projekt.Tests
             Ready();
             Visit("Gamla kyrkan");
             Visit("Hamnmagasinet");
+            PlaceModel masugnen = Place("Masugnen");
+            masugnen.InfoURL = "www.example.org/masugnen";
+            masugnen.Visited = true;
+            Database.SavePlaceAsync(masugnen).Wait();
             CustomMap map = MapOf(Open<MapPage>("Karta"));
 
             Phone.Pin("Rådhuset");
@@ -206,6 +231,16 @@ namespace Kulturjakten_Projekt.Tests
             Phone.Tap("Mer Infomation");
             Until(() => screen.ToString() != "");
             Assert.Equal("open https://example.org/gamla-kyrkan", screen.ToString().Trim());
+            Phone.Tap("Stäng");
+            Until(() => Phone.TopPage is MapPage);
+
+            Phone.Pin("Masugnen"); // an address without its scheme opens nothing
+            Until(() => Phone.TopPage is PlaceInfoModal modal && modal.FindByName<Label>("PlaceName").Text == "Masugnen");
+            screen = new StringWriter();
+            Platform.Screen = screen;
+            Phone.Tap("Mer Infomation");
+            Platform.RunUntilQuiet();
+            Assert.Equal("", screen.ToString());
             Phone.Tap("Stäng");
             Until(() => Phone.TopPage is MapPage);
             Phone.Back();
@@ -230,6 +265,8 @@ namespace Kulturjakten_Projekt.Tests
         {
             Ready();
             Visit("Gamla kyrkan");
+            using (var connection = new SQLite.SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Kulturjakten.db3")))
+                connection.Insert(new AreaModel { ID = 3, AreaName = "Nya staden" }); // no places yet
             var score = Open<ScorePage>("Poäng");
             Until(() => Texts(score).Contains("0/3 platser besökta"));
             Assert.Contains("1/3 platser besökta", Texts(score));
@@ -240,6 +277,17 @@ namespace Kulturjakten_Projekt.Tests
             Assert.Equal(new[] { "Avklarad", "Ej avklarad", "Ej avklarad" }, Texts(detail).Where(t => t.EndsWith("vklarad")));
             Assert.Equal("Besök 1 plats till för SILVER-nivå", detail.FindByName<Label>("requireText").Text);
             Assert.Equal("BRONS", detail.FindByName<Label>("rankText").Text);
+
+            Phone.Back();
+            Until(() => Phone.TopPage is ScorePage);
+            Assert.Contains("0/0 platser besökta", Texts(score));
+            ProgressBar bar = Elements(score).OfType<ProgressBar>().Last();
+            Assert.Equal((0.0, Color.Green), (bar.Progress, bar.ProgressColor));
+
+            detail = Open<ScoreDetailPage>("3 Detaljer");
+
+            Assert.Equal(0, detail.FindByName<ProgressBar>("progress").Progress);
+            Assert.Equal("NYBÖRJARE", detail.FindByName<Label>("rankText").Text);
         }
 
         [Theory]
