@@ -65,12 +65,11 @@ namespace Kulturjakten_Projekt.Tests
             return (T)Phone.TopPage;
         }
 
-        static IEnumerable<string> Texts(Element element) =>
-            new[] { (element as Label)?.Text }.Where(t => t != null)
-                .Concat(((IElementController)element).LogicalChildren.SelectMany(Texts));
-
         static IEnumerable<Element> Elements(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Elements));
+
+        static IEnumerable<string> Texts(Element element) =>
+            Elements(element).OfType<Label>().Select(label => label.Text).Where(t => t != null);
 
         static PlaceModel Place(string name) => Database.GetAllPlacesAsync().Result.Single(p => p.PlaceName == name);
 
