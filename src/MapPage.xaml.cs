@@ -172,7 +172,7 @@ namespace Kulturjakten_Projekt
 
             List<PlaceModel> searchPlaces = new List<PlaceModel>();
             //Get the current page to keep the check constant only when on the mappage
-            Page currentPage = Navigation.NavigationStack.LastOrDefault();
+            Page currentPage = await Device.InvokeOnMainThreadAsync(() => Navigation.NavigationStack.LastOrDefault());
 
             //While current page is this one, run the check
             do
@@ -181,7 +181,7 @@ namespace Kulturjakten_Projekt
 
                 searchPlaces.Clear();
                 wasVisited = false;
-                currentPage = Navigation.NavigationStack.LastOrDefault();
+                currentPage = await Device.InvokeOnMainThreadAsync(() => Navigation.NavigationStack.LastOrDefault());
                 isInArea = false;
 
                 if (loc != null)

@@ -197,6 +197,14 @@ namespace Kulturjakten_Projekt.Tests
             Phone.Tap("Byt karta");
             Assert.Equal(Xamarin.Forms.Maps.MapType.Street, map.MapType);
             Phone.Back();
+            Until(() => Phone.TopPage is MainPage);
+
+            for (int i = 0; i < 100; i++) // the check of the map's position runs beside the page being left
+            {
+                MapOf(Open<MapPage>("Karta"));
+                Phone.Back();
+                Until(() => Phone.TopPage is MainPage);
+            }
         }
 
         [Fact]
