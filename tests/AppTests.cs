@@ -65,11 +65,8 @@ namespace Kulturjakten_Projekt.Tests
             return (T)Phone.TopPage;
         }
 
-        static IEnumerable<Element> Elements(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Elements));
-
         static IEnumerable<string> Texts(Element element) =>
-            Elements(element).OfType<Label>().Select(label => label.Text).Where(t => t != null);
+            Phone.Visible(element).OfType<Label>().Select(label => label.Text).Where(t => t != null);
 
         static PlaceModel Place(string name) => Database.GetAllPlacesAsync().Result.Single(p => p.PlaceName == name);
 
@@ -288,7 +285,7 @@ namespace Kulturjakten_Projekt.Tests
             Phone.Back();
             Until(() => Phone.TopPage is ScorePage);
             Assert.Contains("0/0 platser besökta", Texts(score));
-            ProgressBar bar = Elements(score).OfType<ProgressBar>().Last();
+            ProgressBar bar = Phone.Visible(score).OfType<ProgressBar>().Last();
             Assert.Equal((0.0, Color.Green), (bar.Progress, bar.ProgressColor));
 
             detail = Open<ScoreDetailPage>("3 Detaljer");

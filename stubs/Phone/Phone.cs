@@ -197,7 +197,7 @@ namespace PhoneStandIn
         }
 
         // The element and every element under it that is shown
-        static IEnumerable<Element> Visible(Element element)
+        public static IEnumerable<Element> Visible(Element element)
         {
             if (element is VisualElement visual && !visual.IsVisible)
                 yield break;
