@@ -18,7 +18,7 @@ namespace Kulturjakten_Projekt
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MapPage : ContentPage
     {
-        private int checkPosTImeDelay = 2000; //ms
+        private int checkPosTimeDelay = 2000; //ms
         private double minDistToReach = 20;
         private double initialZoomDist = 2;
         private Position initialPos = new Position(61.7198243, 17.5332455);
@@ -258,7 +258,7 @@ namespace Kulturjakten_Projekt
                     }
                 });
 
-                Thread.Sleep(checkPosTImeDelay);
+                Thread.Sleep(checkPosTimeDelay);
             } while (currentPage == this);
         }
         

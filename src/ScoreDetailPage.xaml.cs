@@ -16,8 +16,8 @@ namespace Kulturjakten_Projekt
         public ScoreDetailPage(AreaModel area,List<PlaceModel> places)
         {
             InitializeComponent();
-            int placeInAreaAmoount = 0;
-            int visitedAmoount = 0;
+            int placeInAreaAmount = 0;
+            int visitedAmount = 0;
             StackLayout stackPlaces = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal
@@ -27,9 +27,9 @@ namespace Kulturjakten_Projekt
             {
                 if (place.AreaID == area.ID)
                 {
-                    placeInAreaAmoount += 1;
+                    placeInAreaAmount += 1;
                     if (place.Visited)
-                        visitedAmoount += 1;
+                        visitedAmount += 1;
                     Frame frame = new Frame
                     {
                         BorderColor = Color.Black
@@ -47,9 +47,9 @@ namespace Kulturjakten_Projekt
             scrollView.Content = stackPlaces;
             
 
-            double visitProcent = placeInAreaAmoount == 0 ? 0 : (double)visitedAmoount / (double)placeInAreaAmoount;
+            double visitProcent = placeInAreaAmount == 0 ? 0 : (double)visitedAmount / (double)placeInAreaAmount;
             areaName.Text=area.AreaName;
-            visitAmoount.Text = visitedAmoount + "/" + placeInAreaAmoount;
+            visitAmount.Text = visitedAmount + "/" + placeInAreaAmount;
             visitInText.Text = "Platser i " + area.AreaName;
             progress.Progress = visitProcent;
             if(visitProcent < 0.29f)
@@ -74,7 +74,7 @@ namespace Kulturjakten_Projekt
                 progress.ProgressColor = Color.Gold;
                 rankFrame.BackgroundColor = Color.Gold;
             }
-            requireText.Text = GetNextLevelName(visitProcent,placeInAreaAmoount);
+            requireText.Text = GetNextLevelName(visitProcent,placeInAreaAmount);
             rankText.Text = GetLevelName(visitProcent);
 
         }

@@ -277,7 +277,7 @@ namespace Kulturjakten_Projekt.Tests
 
             var detail = Open<ScoreDetailPage>("Detaljer");
 
-            Assert.Equal("1/3", detail.FindByName<Label>("visitAmoount").Text);
+            Assert.Equal("1/3", detail.FindByName<Label>("visitAmount").Text);
             Assert.Equal(new[] { "Avklarad", "Ej avklarad", "Ej avklarad" }, Texts(detail).Where(t => t.EndsWith("vklarad")));
             Assert.Equal("Besök 1 plats till för SILVER-nivå", detail.FindByName<Label>("requireText").Text);
             Assert.Equal("BRONS", detail.FindByName<Label>("rankText").Text);
