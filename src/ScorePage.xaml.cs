@@ -73,7 +73,7 @@ namespace Kulturjakten_Projekt
                     if (Device.RuntimePlatform != Device.iOS && Device.RuntimePlatform == Device.Android)
                         areaListItemButton.Style = (Style)Application.Current.Resources["buttonStyle"];
 
-                    areaListItemButton.Clicked += (e, s) => { Detail_Button_Clicked(area); };
+                    areaListItemButton.Clicked += (s, e) => { Detail_Button_Clicked(area); };
 
                     var progress = places.Count == 0 ? 0 : (float) placesVisited / places.Count;
 

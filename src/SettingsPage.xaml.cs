@@ -21,9 +21,9 @@ namespace Kulturjakten_Projekt
         //----------------------------------------- Update Data ---------------------------------------------------
         async void Update_Data(object sender, EventArgs e)
         {
-            List<PlaceModel> savedPlaceId = await DataManager.LocalDatabase.GetAllPlacesAsync();
+            List<PlaceModel> oldPlaces = await DataManager.LocalDatabase.GetAllPlacesAsync();
 
-            await Navigation.PushModalAsync(new DownloadModal(savedPlaceId));
+            await Navigation.PushModalAsync(new DownloadModal(oldPlaces));
         }
 
         //----------------------------------------- Clear Points ---------------------------------------------------
