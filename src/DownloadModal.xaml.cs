@@ -77,7 +77,7 @@ namespace Kulturjakten_Projekt
 			Application.Current.Properties["DataUpdateNumber"] = RemoteDatabase.GetUpdateNumber();
 			await Application.Current.SavePropertiesAsync();
 
-			Console.WriteLine($" Local update {(int)Application.Current.Properties["DataUpdateNumber"]}");
+			Console.WriteLine($" Local update {Application.Current.Properties["DataUpdateNumber"]}");
 
 			// All done downloading, close the modal
 			Device.BeginInvokeOnMainThread(() =>

@@ -55,11 +55,9 @@ namespace Kulturjakten_Projekt
             {
                 Console.WriteLine("Loading DATA from local databse");
                 //Get all places & areas from database
-                List<PlaceModel> placeData = await DataManager.LocalDatabase.GetAllPlacesAsync();
-                places = placeData;
+                places = await DataManager.LocalDatabase.GetAllPlacesAsync();
 
-                List<AreaModel> areaData = await DataManager.LocalDatabase.GetAllAreasAsync();
-                areas = areaData;
+                areas = await DataManager.LocalDatabase.GetAllAreasAsync();
                 Console.WriteLine($"Loaded DATA, AREAS:{areas.Count}, PLACES:{places.Count}");
 
                 //Add places to map

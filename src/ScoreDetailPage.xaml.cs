@@ -47,7 +47,7 @@ namespace Kulturjakten_Projekt
             scrollView.Content = stackPlaces;
             
 
-            double visitProcent = placeInAreaAmount == 0 ? 0 : (double)visitedAmount / (double)placeInAreaAmount;
+            double visitProcent = placeInAreaAmount == 0 ? 0 : (double)visitedAmount / placeInAreaAmount;
             areaName.Text=area.AreaName;
             visitAmount.Text = visitedAmount + "/" + placeInAreaAmount;
             visitInText.Text = "Platser i " + area.AreaName;

@@ -70,7 +70,7 @@ namespace Kulturjakten_Projekt
                         Text = "Detaljer"
                     };
 
-                    if (Device.RuntimePlatform != Device.iOS && Device.RuntimePlatform == Device.Android)
+                    if (Device.RuntimePlatform == Device.Android)
                         areaListItemButton.Style = (Style)Application.Current.Resources["buttonStyle"];
 
                     areaListItemButton.Clicked += (s, e) => { Detail_Button_Clicked(area); };
